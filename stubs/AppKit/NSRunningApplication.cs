@@ -18,7 +18,7 @@ namespace AppKit
 			this.bundle = bundle;
 		}
 
-		public string LocalizedName => bundle.ObjectForInfoDictionary("CFBundleName") ?? process.ProcessName;
+		public string LocalizedName => bundle.InfoDictionary["CFBundleName"]?.ToString() ?? process.ProcessName;
 
 		public static NSRunningApplication[] GetRunningApplications(string bundleIdentifier)
 		{

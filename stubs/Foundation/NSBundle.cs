@@ -1,17 +1,16 @@
 // Stand-in for macOS Foundation's NSBundle (macOS is a host these machines lack).
 // A bundle is the folder of a program; its Info.plist lies in it or, as in Contents/MacOS, one level up.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
 
 namespace Foundation
 {
-	public class NSBundle
+	public class NSBundle : NSObject
 	{
 		public static NSBundle MainBundle { get; } = new NSBundle(AppDomain.CurrentDomain.BaseDirectory);
 
-		readonly Dictionary<string, string> info = new Dictionary<string, string>();
+		public NSDictionary InfoDictionary { get; } = new NSDictionary();
 
 		public NSBundle(string path)
 		{
@@ -27,14 +26,12 @@ namespace Foundation
 					if (element.Name == "key")
 						key = element;
 					else if (key != null)
-						info[key.Value] = element.Value;
+						InfoDictionary[key.Value] = new NSString(element.Value);
 				}
 				break;
 			}
 		}
 
-		public string BundleIdentifier => ObjectForInfoDictionary("CFBundleIdentifier");
-
-		public string ObjectForInfoDictionary(string key) => info.TryGetValue(key, out var value) ? value : null;
+		public string BundleIdentifier => InfoDictionary["CFBundleIdentifier"]?.ToString();
 	}
 }

@@ -1,0 +1,12 @@
+namespace Xilium.CefGlue
+{
+    /// <summary>
+    /// What a CefCallback forwards to.
+    /// </summary>
+    internal interface ICefCallback
+    {
+        void Continue();
+
+        void Cancel();
+    }
+}
