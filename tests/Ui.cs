@@ -4,6 +4,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	/// <summary>
