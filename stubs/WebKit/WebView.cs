@@ -145,16 +145,16 @@ namespace WebKit
 		}
 
 		/// <summary>
-		/// The menu for a right click. With no layout here, the element hit is the one that holds
-		/// the start of the selection, else the body.
+		/// The menu for a right click. With no layout here, the element hit is the page's focused
+		/// element.
 		/// </summary>
 		public NSMenuItem[] MenuForEvent(NSEvent theEvent)
 		{
 			var frame = SelectedFrame;
 			if (frame.document == null)
 				return null;
-			var node = SelectedDomRange?.range.Head ?? frame.document.Body;
-			var element = node as IElement ?? node.ParentElement;
+			var element = frame.document.ActiveElement ?? frame.document.Body;
+			var node = (INode)element;
 			var info = new NSDictionary();
 			info["WebElementFrame"] = frame;
 			info["WebElementDOMNode"] = DomNode.Wrap(node, frame);
