@@ -12,6 +12,7 @@ namespace AppKit
 	public class NSApplication : NSObject
 	{
 		readonly Control mainThread = new Control();
+		readonly System.Collections.Concurrent.ConcurrentQueue<Action> actions = new System.Collections.Concurrent.ConcurrentQueue<Action>();
 
 		NSApplication()
 		{
@@ -25,7 +26,19 @@ namespace AppKit
 
 		public NSWindow KeyWindow => Form.ActiveForm == null ? null : new NSWindow(Form.ActiveForm);
 
-		public new void BeginInvokeOnMainThread(Action action) => mainThread.BeginInvoke(action);
+		/// <summary>
+		/// Each message posted runs the oldest action queued, so actions run in the order given
+		/// whatever the order in which the loop delivers the messages.
+		/// </summary>
+		public new void BeginInvokeOnMainThread(Action action)
+		{
+			actions.Enqueue(action);
+			mainThread.BeginInvoke((Action)(() =>
+			{
+				if (actions.TryDequeue(out var next))
+					next();
+			}));
+		}
 	}
 
 	public static class AppKitFramework

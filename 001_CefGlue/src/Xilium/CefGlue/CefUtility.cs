@@ -153,7 +153,7 @@ namespace Xilium.CefGlue
                 str.Append(CefUtility.LeftCondensed(CefUtility.ToString(m.Arguments.GetValue(i)), 64));
                 if (i != m.Arguments.Count - 1) str.Append(", ");
             }
-            str.Append("] }}");
+            str.Append("] }");
             return str.ToString();
         }
 
