@@ -30,6 +30,8 @@ namespace Tests
 
 		protected override bool OnProcessMessageReceived(CefBrowser browser, CefProcessId sourceProcess, CefProcessMessage message)
 		{
+			if (message.Name == "documentReady")
+				return false;
 			Message = message;
 			Events.Add("message " + sourceProcess + " " + message.Name);
 			return true;
@@ -97,10 +99,10 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The application handed to CefRuntime: its render-process handler records into statics,
-	/// since one is made per browser.
+	/// The application handed to CefRuntime, that of CefWebBrowserEx: its render-process handler
+	/// also records into statics, since one is made per browser.
 	/// </summary>
-	class CefTestApp : CefApp
+	class CefTestApp : MailClient.Common.UI.Controls.CefWebBrowserEx.CefWebBrowserExApp
 	{
 		public static readonly List<string> Events = new List<string>();
 		public static Func<CefRequest, bool> BeforeNavigation = request => false;
@@ -117,12 +119,12 @@ namespace Tests
 
 		protected override CefRenderProcessHandler GetRenderProcessHandler() => new RenderHandler();
 
-		public class RenderHandler : CefRenderProcessHandler
+		public class RenderHandler : MailClient.Common.UI.Controls.CefWebBrowserEx.CefWebBrowserExRenderProcessHandler
 		{
 			protected override bool OnProcessMessageReceived(CefBrowser browser, CefProcessId sourceProcess, CefProcessMessage message)
 			{
 				Events.Add("render message " + sourceProcess + " " + message.Name + " " + message.Arguments.GetString(0));
-				return true;
+				return base.OnProcessMessageReceived(browser, sourceProcess, message);
 			}
 			protected override bool OnBeforeNavigation(CefBrowser browser, CefFrame frame, CefRequest request, CefNavigationType navigationType, bool isRedirect)
 			{
@@ -131,6 +133,7 @@ namespace Tests
 			}
 			protected override void OnContextCreated(CefBrowser browser, CefFrame frame, CefV8Context context)
 			{
+				base.OnContextCreated(browser, frame, context);
 				Events.Add("context created");
 				ContextCreated(frame, context);
 			}

@@ -26,6 +26,25 @@ namespace Xilium.CefGlue
     {
     }
 
+    public struct CefRectangle
+    {
+        public CefRectangle(int x, int y, int width, int height)
+        {
+            X = x;
+            Y = y;
+            Width = width;
+            Height = height;
+        }
+
+        public int X { get; }
+
+        public int Y { get; }
+
+        public int Width { get; }
+
+        public int Height { get; }
+    }
+
     public abstract class CefRunFileDialogCallback
     {
     }

@@ -13,5 +13,18 @@ namespace Xilium.CefGlue
         {
             return new CefWindowInfo();
         }
+
+        internal System.IntPtr ParentHandle { get; private set; }
+
+        internal CefRectangle Bounds { get; private set; }
+
+        /// <summary>
+        /// Create the browser as a child view of the parent.
+        /// </summary>
+        public void SetAsChild(System.IntPtr parentHandle, CefRectangle rect)
+        {
+            ParentHandle = parentHandle;
+            Bounds = rect;
+        }
     }
 }
