@@ -21,7 +21,6 @@ using System.Windows.Forms;
 using Xilium.CefGlue;
 using Xilium.CefGlue.WindowsForms;
 using HtmlEditorControl.Resources;
-using MailClient.Common.Logging;
 using MailClient.UI;
 using WinApi;
 using MessageBox = MailClient.Common.UI.MessageBox;
@@ -33,6 +32,15 @@ namespace HtmlEditorControl
 		public HtmlEditorBrowser()
 		{
 			this.SetAppearance();
+			this.toolTipLink = new ToolTip();
+			this.imageSizes = new Dictionary<ImageSize, Size> { { ImageSize.Large, new Size(1024, 768) }, { ImageSize.Medium, new Size(640, 480) }, { ImageSize.Small, new Size(320, 240) } };
+			this.TransparentSelectionStyleName = "transparentSelection";
+			this.TableDesignStyleName = "tableDesign";
+			this.tableStyle = "table." + this.TableDesignStyleName + " td, table." + this.TableDesignStyleName + " th { border: 1px dashed #BFBFBF; }";
+			this.showLinkToolTip = this.autoDetectURL = this.shortcutsEnabled = this.ShortcutsFormattingEnabled = true;
+			this.defaultImageInsertSize = ImageSize.Small;
+			this.LoadStarted += WebBrowser_LoadStarted;
+			this.JsFunctionCallback += webBrowser_JsFunctionCallback;
 		}
 
 		public CefWebBrowserEx WebBrowser { get { return this; } }

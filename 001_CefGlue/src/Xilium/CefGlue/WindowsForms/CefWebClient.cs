@@ -17,8 +17,6 @@ namespace Xilium.CefGlue.WindowsForms
             loadHandler = new LoadHandler(core);
         }
 
-        protected CefWebBrowser Core { get { return core; } }
-
         protected override CefLifeSpanHandler GetLifeSpanHandler()
         {
             return lifeSpanHandler;
