@@ -18,12 +18,15 @@ namespace Tests
 		/// it and records the editing commands it is given.
 		/// </summary>
 		const string PageFakes = @"<script>
-			var calls = [], states = [], values = {}, computed = {}, finds = [], selectedText = '';
+			var calls = [], states = [], values = {}, computed = {}, finds = [], ranges = [];
+			function select(node) { var r = document.createRange(); r.selectNodeContents(node); ranges = [r]; }
 			document.execCommand = function (c, u, v) { calls.push(v == null ? c : c + ':' + v); return true; };
 			document.queryCommandState = function (c) { return states.indexOf(c) >= 0; };
 			document.queryCommandValue = function (c) { return values[c] || ''; };
-			document.getSelection = function () { return { focusNode: document.body, anchorNode: document.body, rangeCount: 0, isCollapsed: true,
-				toString: function () { return selectedText; }, removeAllRanges: function () { }, addRange: function () { }, modify: function () { } }; };
+			document.getSelection = function () { var r = ranges[0]; return { rangeCount: ranges.length, anchorNode: r ? r.startContainer : document.body,
+				focusNode: r ? r.startContainer : document.body, isCollapsed: !r || r.collapsed, getRangeAt: function (i) { return ranges[i]; },
+				toString: function () { return r ? r.toString() : ''; }, containsNode: function (n) { return !!r && r.intersectsNode(n); },
+				removeAllRanges: function () { ranges = []; }, addRange: function (x) { ranges.push(x); }, modify: function () { } }; };
 			window.getComputedStyle = function () { return { getPropertyValue: function (p) { return computed[p] || ''; } }; };
 			window.find = function (t, c) { finds.push(t + ':' + c); return finds.length < 3; };
 			document.caretRangeFromPoint = function () { return null; };

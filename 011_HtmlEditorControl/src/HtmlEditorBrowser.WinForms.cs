@@ -2675,7 +2675,7 @@ namespace HtmlEditorControl
 				// so handle over Html/text and JS encode it in c#
 				bool dropNotSupported = false;
 
-				script.Append("var html, text, deleteSelected, x, y; ");
+				script.Append("var html = null, text = null, deleteSelected, x, y; ");
 
 				// On Mac, a dropped bitmap is saved to a temporary file and inserted as image
 				// HTML. HTML and text are JS-encoded here, not in the page.

@@ -259,7 +259,7 @@ function getListType() {
 	var list = getList();
 	if (!list)
 		return null;
-	return list.style.listStyleType || list.getAttribute('type') || (list.tagName == 'OL' ? 'decimal' : 'disc');
+	return (list.style && list.style.listStyleType) || list.getAttribute('type') || (list.tagName == 'OL' ? 'decimal' : 'disc');
 }
 
 function getBlock() {
