@@ -238,5 +238,30 @@ namespace Tests
 				Close(form);
 			}
 		}
+
+		[Fact]
+		public void TheExampleWritesTheEditedHtmlWhenItCloses()
+		{
+			CefTestApp.Initialize();
+			var file = Path.Combine(Path.GetTempPath(), "example.html");
+			File.WriteAllText(file, "<html><body><p>from <span>the</span> file</p></body></html>");
+			var output = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				var form = Ui.Run(() => { var f = HtmlEditorExample.Program.CreateEditorForm(file); f.Show(); return f; });
+				var editor = (HtmlEditorBrowser)form.Controls[0];
+				Ui.WaitFor(() => editor.Browser != null, "browser");
+				WaitForScript(editor, "typeof isLoaded != 'undefined'");
+				Ui.Run(() => form.Close());
+				Ui.WaitFor(() => form.IsDisposed, "closed");
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Equal("<p>from the file</p>", output.ToString().Trim());
+		}
 	}
 }
