@@ -8,23 +8,9 @@ namespace Tests
 {
 	public class CefBrowserTests
 	{
-		static CefTestClient Open(string html, CefBrowserSettings settings = null)
-		{
-			CefTestApp.Initialize();
-			var client = new CefTestClient();
-			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, settings ?? new CefBrowserSettings(), (string)null));
-			Ui.WaitFor(() => client.Browser != null, "created");
-			if (html != null)
-				LoadString(client, html, "http://test/page.html");
-			return client;
-		}
+		static CefTestClient Open(string html) => CefTest.Open(null, html);
 
-		static void LoadString(CefTestClient client, string html, string url)
-		{
-			var ends = client.Events.Count(e => e.StartsWith("end "));
-			Ui.Run(() => client.Browser.GetMainFrame().LoadString(html, url));
-			Ui.WaitFor(() => client.Events.Count(e => e.StartsWith("end ")) > ends, "load end");
-		}
+		static void LoadString(CefTestClient client, string html, string url) => CefTest.LoadString(client, html, url);
 
 		[Fact]
 		public void CreateBrowserAppliesSettingsAndLoadsTheStartUrl()
@@ -50,7 +36,7 @@ namespace Tests
 			File.WriteAllText(file, "<p>from disk</p>");
 			Ui.Run(() => client.Browser.GetMainFrame().LoadRequest(new CefRequest(new Foundation.NSUrlRequest(new Foundation.NSUrl(file, false)))));
 			Ui.WaitFor(() => client.Events.Any(e => e.StartsWith("end file:")), "file load");
-			Assert.Contains("from disk", Text(client));
+			Assert.Contains("from disk", CefTest.Text(client.Browser.GetMainFrame()));
 
 			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("about:blank"));
 			Ui.WaitFor(() => client.Saw("end about:blank 200"), "blank load");
@@ -71,7 +57,7 @@ namespace Tests
 			Ui.Run(() => client.Browser.GoBack());
 			Ui.WaitFor(() => client.Events.Last() == "end http://test/page.html 200", "back");
 			Assert.True(Ui.Run(() => client.Browser.CanGoForward));
-			Assert.Contains("one", Text(client));
+			Assert.Contains("one", CefTest.Text(client.Browser.GetMainFrame()));
 			Ui.Run(() => client.Browser.GoForward());
 			Ui.WaitFor(() => client.Events.Last() == "end http://test/two.html 200", "forward");
 			var ends = client.Events.Count;
@@ -203,21 +189,6 @@ namespace Tests
 
 			[Foundation.Export("ignore")]
 			public void Ignore() => Used = false;
-		}
-
-		static string Text(CefTestClient client)
-		{
-			var visitor = new StringVisitor();
-			Ui.Run(() => client.Browser.GetMainFrame().GetText(visitor));
-			Ui.WaitFor(() => visitor.Value != null, "text");
-			return visitor.Value;
-		}
-
-		class StringVisitor : CefStringVisitor
-		{
-			public string Value;
-
-			protected override void Visit(string value) => Value = value;
 		}
 	}
 

@@ -10,31 +10,9 @@ namespace Tests
 {
 	public class CefFrameTests
 	{
-		static CefTestClient Open(string html)
-		{
-			CefTestApp.Initialize();
-			var client = new CefTestClient();
-			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings(), (string)null));
-			Ui.WaitFor(() => client.Browser != null, "created");
-			Ui.Run(() => client.Browser.GetMainFrame().LoadString(html, "http://test/page.html"));
-			Ui.WaitFor(() => client.Events.Any(e => e.StartsWith("end ")), "load end");
-			return client;
-		}
+		static CefTestClient Open(string html) => CefTest.Open(null, html);
 
-		static string Source(CefFrame frame)
-		{
-			var visitor = new StringVisitor();
-			Ui.Run(() => frame.GetSource(visitor));
-			Ui.WaitFor(() => visitor.Value != null, "source");
-			return visitor.Value;
-		}
-
-		class StringVisitor : CefStringVisitor
-		{
-			public string Value;
-
-			protected override void Visit(string value) => Value = value;
-		}
+		static string Source(CefFrame frame) => CefTest.Source(frame);
 
 		[Fact]
 		public void ProcessMessagesAreCopiedAndDeliveredLater()
@@ -104,7 +82,7 @@ namespace Tests
 		{
 			var client = Open("<p>x</p>");
 			var main = client.Browser.GetMainFrame();
-			var visitor = new StringVisitor();
+			var visitor = new CefTest.StringVisitor();
 			Ui.Run(() =>
 			{
 				main.LoadString("<html><body><b>bold</b> text</body></html>", "http://test/later.html");

@@ -10,29 +10,9 @@ namespace Tests
 {
 	public class CefHostTests
 	{
-		static CefTestClient Open(string url)
-		{
-			CefTestApp.Initialize();
-			var client = new CefTestClient();
-			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings(), url));
-			Ui.WaitFor(() => client.Events.Any(e => e.StartsWith("end ")), "load end");
-			return client;
-		}
+		static CefTestClient Open(string url) => CefTest.Open(url, null);
 
-		static string Source(CefFrame frame)
-		{
-			var visitor = new StringVisitor();
-			Ui.Run(() => frame.GetSource(visitor));
-			Ui.WaitFor(() => visitor.Value != null, "source");
-			return visitor.Value;
-		}
-
-		class StringVisitor : CefStringVisitor
-		{
-			public string Value;
-
-			protected override void Visit(string value) => Value = value;
-		}
+		static string Source(CefFrame frame) => CefTest.Source(frame);
 
 		[Fact]
 		public void ACustomSchemeIsServedInChunksOrAnswers204WhenDeclined()

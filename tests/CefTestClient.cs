@@ -1,9 +1,53 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xilium.CefGlue;
 
 namespace Tests
 {
+	static class CefTest
+	{
+		/// <summary>
+		/// A browser with a recording client, told of its creation; with html, that page loaded.
+		/// </summary>
+		public static CefTestClient Open(string url, string html)
+		{
+			CefTestApp.Initialize();
+			var client = new CefTestClient();
+			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings(), url));
+			Ui.WaitFor(() => client.Browser != null && (url == null || client.Events.Any(e => e.StartsWith("end "))), "created");
+			if (html != null)
+				LoadString(client, html, "http://test/page.html");
+			return client;
+		}
+
+		public static void LoadString(CefTestClient client, string html, string url)
+		{
+			var ends = client.Events.Count(e => e.StartsWith("end "));
+			Ui.Run(() => client.Browser.GetMainFrame().LoadString(html, url));
+			Ui.WaitFor(() => client.Events.Count(e => e.StartsWith("end ")) > ends, "load end");
+		}
+
+		public static string Source(CefFrame frame) => Visit(visitor => frame.GetSource(visitor));
+
+		public static string Text(CefFrame frame) => Visit(visitor => frame.GetText(visitor));
+
+		static string Visit(Action<StringVisitor> call)
+		{
+			var visitor = new StringVisitor();
+			Ui.Run(() => call(visitor));
+			Ui.WaitFor(() => visitor.Value != null, "visited");
+			return visitor.Value;
+		}
+
+		public class StringVisitor : CefStringVisitor
+		{
+			public string Value;
+
+			protected override void Visit(string value) => Value = value;
+		}
+	}
+
 	/// <summary>
 	/// A CEF program's client: records what its handlers are told, answers as set.
 	/// </summary>

@@ -14,29 +14,12 @@ namespace Tests
 {
 	public class HtmlEditorJobsTests
 	{
-		static void Run(HtmlEditorBrowser editor, string script) => Eval(editor, script);
-
-		static string Calls(HtmlEditorBrowser editor, int count)
-		{
-			WaitForScript(editor, "calls.length >= " + count);
-			return Eval(editor, "calls.join('|')").GetString(0);
-		}
-
 		static T Callback<T>(Action<Action<T>> call) where T : class
 		{
 			T result = null;
 			Ui.Run(() => call(r => result = r));
 			Ui.WaitFor(() => result != null, typeof(T).Name);
 			return result;
-		}
-
-		static void Close(Form form) => Ui.Run(() => form.Dispose());
-
-		static string MessageBoxCaption()
-		{
-			Func<Form> box = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-			Ui.WaitFor(() => box() != null, "message box");
-			return Ui.Run(() => { var f = box(); var caption = f.Text; f.Close(); return caption; });
 		}
 
 		[Fact]

@@ -98,13 +98,13 @@ namespace Tests
 		/// <summary>
 		/// The editing commands the page was given, once they are there.
 		/// </summary>
-		static string Calls(HtmlEditorBrowser editor, int count)
+		internal static string Calls(HtmlEditorBrowser editor, int count)
 		{
 			WaitForScript(editor, "calls.length >= " + count);
 			return Eval(editor, "calls.join('|')").GetString(0);
 		}
 
-		static void Run(HtmlEditorBrowser editor, string script) => Eval(editor, script);
+		internal static void Run(HtmlEditorBrowser editor, string script) => Eval(editor, script);
 
 		/// <summary>
 		/// Waits for the dialog of that type, fills it and closes it with the result.
@@ -124,14 +124,14 @@ namespace Tests
 		/// <summary>
 		/// The caption of the message box shown, which is then closed.
 		/// </summary>
-		static string MessageBoxCaption()
+		internal static string MessageBoxCaption()
 		{
 			Func<Form> box = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
 			Ui.WaitFor(() => box() != null, "message box");
 			return Ui.Run(() => { var f = box(); var caption = f.Text; f.Close(); return caption; });
 		}
 
-		static void Close(Form form) => Ui.Run(() => form.Dispose());
+		internal static void Close(Form form) => Ui.Run(() => form.Dispose());
 
 		[Fact]
 		public void TheFirstLoadPutsTheEditorScriptAndSettingsIntoThePage()
