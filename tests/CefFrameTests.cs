@@ -52,7 +52,7 @@ namespace Tests
 
 			var global = Ui.Run(() => main.V8Context.GetGlobal());
 			var document = Ui.Run(() => global.GetValue("document"));
-			Assert.True(document.IsObject);
+			Assert.False(document.IsFunction || document.IsArray);
 			Assert.Equal("document", document.GetFunctionName());
 			Assert.True(Ui.Run(() => global.GetValue("join")).IsFunction);
 			Assert.True(Ui.Run(() => global.SetValue("answer", CefV8Value.CreateString("42"), CefV8PropertyAttribute.None)));

@@ -100,10 +100,7 @@ namespace Foundation
 	{
 		public NSSet(params NSObject[] objects)
 		{
-			Objects = objects;
 		}
-
-		internal NSObject[] Objects { get; }
 	}
 
 	public class NSSet<T> : NSSet where T : NSObject
@@ -129,11 +126,8 @@ namespace Foundation
 	{
 		public NSError(NSString domain, nint code, NSDictionary userInfo)
 		{
-			Domain = domain;
 			Code = code;
 		}
-
-		public NSString Domain { get; }
 
 		public nint Code { get; }
 	}

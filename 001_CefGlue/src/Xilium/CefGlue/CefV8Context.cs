@@ -13,14 +13,6 @@ namespace Xilium.CefGlue
         }
 
         /// <summary>
-        /// Returns the frame for this context.
-        /// </summary>
-        public CefFrame GetFrame()
-        {
-            return frame;
-        }
-
-        /// <summary>
         /// Returns the global object for this context.
         /// </summary>
         public CefV8Value GetGlobal()

@@ -89,7 +89,6 @@ namespace Xilium.CefGlue
         public bool IsString { get { return kind == Kind.String; } }
         public bool IsArray { get { return kind == Kind.Array; } }
         public bool IsFunction { get { return kind == Kind.Function; } }
-        public bool IsObject { get { return kind == Kind.Array || kind == Kind.Date || kind == Kind.Function || kind == Kind.Object; } }
         public bool IsUserCreated { get; private set; }
 
         public bool GetBoolValue() { return (value as NSNumber)?.BoolValue ?? false; }
