@@ -189,14 +189,14 @@ namespace WebKit
 
 			public Task<IDocument> NavigateAsync(DocumentRequest request, CancellationToken cancel)
 			{
-				var link = request.Source as IElement;
+				var link = request.Source as AngleSharp.Html.Dom.IHtmlAnchorElement;
 				var nsRequest = new NSUrlRequest(new NSUrl(request.Target.Href));
 				if (link?.GetAttribute("target") == "_blank")
 					frame.OpenNewWindow(nsRequest, "_blank");
 				else if (link != null)
 					frame.Navigate(nsRequest, null, WebNavigationType.LinkClicked, NSEvent.CurrentModifierFlags);
 				else
-					frame.Navigate(nsRequest, null, WebNavigationType.Other, 0);
+					frame.Navigate(nsRequest, null, request.Source is AngleSharp.Html.Dom.IHtmlFormElement ? WebNavigationType.FormSubmitted : WebNavigationType.Other, 0);
 				return Task.FromResult<IDocument>(null);
 			}
 		}
