@@ -100,9 +100,10 @@ namespace MailClient.Common.UI.Controls.CefWebBrowserEx
 		protected override bool OnProcessMessageReceived(CefBrowser browser, CefProcessId sourceProcess, CefProcessMessage message)
 		{
 			Action<CefProcessMessage> callback;
-			if (message.Name.StartsWith(EvaluateMessage) && evaluateCallbacks.TryGetValue(int.Parse(message.Name.Substring(EvaluateMessage.Length)), out callback))
+			int id;
+			if (message.Name.StartsWith(EvaluateMessage) && int.TryParse(message.Name.Substring(EvaluateMessage.Length), out id) && evaluateCallbacks.TryGetValue(id, out callback))
 			{
-				evaluateCallbacks.Remove(int.Parse(message.Name.Substring(EvaluateMessage.Length)));
+				evaluateCallbacks.Remove(id);
 				callback(message);
 				return true;
 			}
