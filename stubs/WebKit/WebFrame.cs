@@ -166,8 +166,7 @@ namespace WebKit
 
 		internal void Stop()
 		{
-			if (WebView.loads > 0)
-				WebView.loads = 0;
+			WebView.loads = 0;
 			generation++;
 			foreach (var child in children)
 				child.Stop();
