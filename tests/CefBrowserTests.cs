@@ -16,13 +16,34 @@ namespace Tests
 		public void CreateBrowserAppliesSettingsAndLoadsTheStartUrl()
 		{
 			CefTestApp.Initialize();
+			CefRuntime.RegisterSchemeHandlerFactory("res", null, new TestSchemeFactory());
 			var client = new CefTestClient();
-			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings { DefaultFontSize = 20, StandardFontFamily = "Arial" }, new Uri("about:blank")));
-			Ui.WaitFor(() => client.Saw("end about:blank 200"), "load end");
-			Assert.Equal(new[] { "created", "browse about:blank False", "start about:blank", "end about:blank 200" }, client.Events.ToArray());
+			// A program whose application has no render-process handler.
+			var app = CefApp.Instance;
+			CefApp.Instance = new BareApp();
+			try
+			{
+				Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), client, new CefBrowserSettings { DefaultFontSize = 20, StandardFontFamily = "Arial" }, new Uri("res://host/a%20b.html")));
+				Ui.WaitFor(() => client.Saw("end res://host/a%20b.html 200"), "load end");
+			}
+			finally
+			{
+				CefApp.Instance = app;
+			}
+			Assert.Equal(new[] { "created", "browse res://host/a%20b.html False", "start res://host/a%20b.html", "end res://host/a%20b.html 200" }, client.Events.ToArray());
 			var preferences = client.Browser.GetHost().GetWebView().Preferences;
 			Assert.Equal(20, preferences.DefaultFontSize);
 			Assert.Equal("Arial", preferences.StandardFontFamily);
+
+			var blank = new CefTestClient();
+			Ui.Run(() => CefBrowserHost.CreateBrowser(CefWindowInfo.Create(), blank, new CefBrowserSettings()));
+			Ui.WaitFor(() => blank.Browser != null, "blank browser");
+			Ui.Settle();
+			Assert.Equal(new[] { "created" }, blank.Events);
+		}
+
+		class BareApp : CefApp
+		{
 		}
 	
 		[Fact]
@@ -43,7 +64,7 @@ namespace Tests
 			Assert.True(Ui.Run(() => client.Browser.HasDocument));
 
 			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("http://network.invalid/"));
-			Ui.WaitFor(() => client.Saw("error -1009"), "load error");
+			Ui.WaitFor(() => client.Saw("error -1009 http://network.invalid/"), "load error");
 			Assert.StartsWith("end ", client.Events.Last());
 		}
 
@@ -77,7 +98,7 @@ namespace Tests
 		[Fact]
 		public void FramesOfAPageWithAnIframe()
 		{
-			var client = Open("<iframe name='child' srcdoc='<p>inner</p>'></iframe>");
+			var client = Open("<iframe name='child' srcdoc='<title>inner</title><p>inner</p>'></iframe>");
 			Ui.WaitFor(() => client.Events.Count(e => e.StartsWith("end ")) >= 2, "child load");
 			var browser = client.Browser;
 			Assert.Equal(2, Ui.Run(() => browser.FrameCount));
@@ -92,6 +113,12 @@ namespace Tests
 			Assert.Equal(Ui.Run(() => browser.GetFrameIdentifiers()).Last(), child.Identifier);
 			Assert.Null(Ui.Run(() => browser.GetFrame("none")));
 			Assert.StartsWith("CefFrame: Identifier=" + child.Identifier + ", Name=child, IsMain=False", child.ToString());
+			Assert.DoesNotContain("title inner", client.Events);
+
+			// Both pages' contexts are released, the removed iframe's too.
+			var released = CefTestApp.Events.Count(e => e == "context released");
+			LoadString(client, "<p>no frames</p>", "http://test/plain.html");
+			Assert.Equal(released + 2, CefTestApp.Events.Count(e => e == "context released"));
 		}
 
 		[Fact]
@@ -100,7 +127,7 @@ namespace Tests
 			CefTestApp.Initialize();
 			CefRuntime.RegisterSchemeHandlerFactory("RES", null, new TestSchemeFactory());
 			var client = Open(null);
-			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("res://host/page"));
+			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("Res://host/page"));
 			Ui.WaitFor(() => client.Completions.Count == 1, "completion");
 			Assert.Equal(200, client.Responses.Single().Status);
 			Assert.Equal("text/html", client.Responses.Single().MimeType);
@@ -108,7 +135,7 @@ namespace Tests
 
 			client.BeforeResourceLoad = request => CefReturnValue.Cancel;
 			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("res://host/cancelled"));
-			Ui.WaitFor(() => client.Saw("error -999"), "cancel");
+			Ui.WaitFor(() => client.Saw("error -999 res://host/cancelled"), "cancel");
 			Assert.Equal((CefUrlRequestStatus.Failed, -1L), client.Completions.Last());
 		}
 
@@ -126,7 +153,10 @@ namespace Tests
 				return webView.OnSendRequest(webView, id, request, redirect, dataSource);
 			}
 			client.Redirect = url => url.Replace("old", "new");
+			string beforeLoad = null;
+			client.BeforeResourceLoad = request => { beforeLoad = request.Url; return CefReturnValue.Continue; };
 			Assert.Equal("http://new/", Ui.Run(() => Send("http://old/")).Url.AbsoluteString);
+			Assert.Equal("http://new/", beforeLoad);
 			Assert.IsType<Foundation.NSMutableUrlRequest>(Ui.Run(() => Send("http://same/")));
 			client.Redirect = url => null;
 			Assert.Null(Ui.Run(() => Send("http://old/")));
@@ -209,8 +239,10 @@ namespace Tests
 			{
 				if (url.EndsWith("declined"))
 					return false;
+				if (url.EndsWith("refused"))
+					callback.Cancel();
 				// A pending request is answered never.
-				if (!url.EndsWith("pending"))
+				else if (!url.EndsWith("pending"))
 					callback.Continue();
 				return true;
 			}
@@ -229,7 +261,7 @@ namespace Tests
 				bytesRead = Math.Min(10, Page.Length - offset);
 				response.Write(System.Text.Encoding.ASCII.GetBytes(Page.Substring(offset, bytesRead)), 0, bytesRead);
 				offset += bytesRead;
-				callback.Continue();
+				// The bytes are there at once, so the callback is not needed.
 				return bytesRead > 0;
 			}
 

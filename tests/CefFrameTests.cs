@@ -60,6 +60,7 @@ namespace Tests
 
 			Ui.Run(() => main.LoadString("<p>again</p>", "http://test/again.html"));
 			Ui.WaitFor(() => CefTestApp.Events.Contains("context released"), "context released");
+			Assert.True(Ui.Run(() => main.V8Context.GetGlobal().GetValue("answer")).IsUndefined);
 		}
 
 		class JoinHandler : CefV8Handler
@@ -83,14 +84,19 @@ namespace Tests
 			var client = Open("<p>x</p>");
 			var main = client.Browser.GetMainFrame();
 			var visitor = new CefTest.StringVisitor();
+			CefRuntime.RegisterSchemeHandlerFactory("res", null, new TestSchemeFactory());
+			Ui.Run(() => main.LoadUrl("res://host/pending"));
+			Ui.WaitFor(() => client.Browser.IsLoading, "loading");
 			Ui.Run(() =>
 			{
-				main.LoadString("<html><body><b>bold</b> text</body></html>", "http://test/later.html");
 				main.GetText(visitor);
+				client.Browser.StopLoad();
 			});
-			Ui.WaitFor(() => visitor.Value != null, "text");
+			CefTest.LoadString(client, "<html><body><b>bold</b> text</body></html>", "http://test/later.html");
 			Assert.Equal("bold text", visitor.Value);
 			Assert.Equal("<html><head></head><body><b>bold</b> text</body></html>", Source(main));
+			CefTest.LoadString(client, "<p>next</p>", "http://test/next.html");
+			Assert.Equal("bold text", visitor.Value);
 		}
 
 		[Fact]
@@ -118,8 +124,14 @@ namespace Tests
 			// The stand-in has no CSS: the page gives its body a style object.
 			var client = Open("<body><script>document.body.style = {};</script><p>zoom</p></body>");
 			var host = client.Browser.GetHost();
+			Assert.Equal(0, Ui.Run(() => host.GetZoomLevel()));
 			Ui.Run(() => host.SetZoomLevel(2));
-			Assert.Equal(2, Ui.Run(() => host.GetZoomLevel()), 6);
+			Assert.Equal(2, Ui.Run(() =>
+			{
+				var culture = System.Globalization.CultureInfo.CurrentCulture;
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				try { return host.GetZoomLevel(); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+			}), 6);
 
 			Ui.Run(() => client.Browser.GetMainFrame().SelectAll());
 			Ui.Run(() => host.Find(0, "zoom", true, false, true));
@@ -143,6 +155,7 @@ namespace Tests
 			Ui.Run(() => host.Print(print));
 			Ui.WaitFor(() => print.Result != null, "print");
 			Assert.True(print.Result);
+			Assert.Equal(10 * 72 / 25.4, AppKit.NSPrintInfo.SharedPrintInfo.LeftMargin, 6);
 			Assert.True(host.GetWebView().Preferences.ShouldPrintBackgrounds);
 			Ui.Run(() => host.Print());
 
@@ -176,7 +189,8 @@ namespace Tests
 		[Fact]
 		public void ContextMenuParamsForALinkAndASelection()
 		{
-			var client = Open("<p>plain <a id='a' href='target.html'>link</a></p>");
+			var client = Open("<p>plain <a id='a' href='target.html'>link</a></p><iframe srcdoc='<meta charset=windows-1252><input id=i>'></iframe>");
+			Ui.WaitFor(() => client.Events.Count(e => e.StartsWith("end ")) >= 2, "child load");
 			var webView = client.Browser.GetHost().GetWebView();
 			var form = Ui.Run(() => { var f = new Form(); f.Show(); return f; });
 			try
@@ -201,8 +215,11 @@ namespace Tests
 				Assert.False(state.IsEditable);
 				Assert.Equal(CefContextMenuEditStateFlags.CanCopy | CefContextMenuEditStateFlags.CanSelectAll, state.EditState);
 
+				// Only an accepted menu starts the next 0.3 s.
 				Assert.Null(Ui.Run(() => webView.MenuForEvent(null)));
-				System.Threading.Thread.Sleep(350);
+				System.Threading.Thread.Sleep(100);
+				Assert.Null(Ui.Run(() => webView.MenuForEvent(null)));
+				System.Threading.Thread.Sleep(250);
 				webView.Editable = true;
 				Ui.Run(() =>
 				{
@@ -213,6 +230,14 @@ namespace Tests
 				Assert.Equal("http://test/target.html", state.LinkUrl);
 				Assert.Equal(CefContextMenuTypeFlags.Page | CefContextMenuTypeFlags.Link | CefContextMenuTypeFlags.Selection | CefContextMenuTypeFlags.Editable, state.ContextMenuType);
 				Assert.True(state.EditState.HasFlag(CefContextMenuEditStateFlags.CanPaste));
+
+				System.Threading.Thread.Sleep(350);
+				Ui.Run(() =>
+				{
+					webView.MainFrame.ChildFrames[0].WindowObject.EvaluateWebScript("document.getElementById('i').focus()");
+					webView.MenuForEvent(null);
+				});
+				Assert.Equal("windows-1252", client.MenuParams.FrameCharset);
 			}
 			finally
 			{

@@ -26,6 +26,10 @@ namespace Tests
 			Ui.WaitFor(() => client.Completions.Count == 2, "declined");
 			Assert.Equal(204, client.Responses.Last().Status);
 			Assert.Equal((CefUrlRequestStatus.Success, 0L), client.Completions.Last());
+
+			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("res://host/refused"));
+			Ui.WaitFor(() => client.Completions.Count == 3, "refused");
+			Assert.Equal(CefUrlRequestStatus.Failed, client.Completions.Last().status);
 		}
 
 		class HostControl : Control
@@ -98,7 +102,7 @@ namespace Tests
 			var host = client.Browser.GetHost();
 			Assert.Equal(25, host.GetWindowlessFrameRate());
 			host.SetWindowlessFrameRate(60);
-			Assert.Equal(60, host.GetWindowlessFrameRate());
+			Assert.Equal(60, client.Browser.GetHost().GetWindowlessFrameRate());
 			Assert.Same(client.Browser, host.GetBrowser());
 			Assert.Same(client, host.GetClient());
 			Assert.Equal(IntPtr.Zero, host.GetWindowHandle());
@@ -146,7 +150,7 @@ namespace Tests
 		{
 			Assert.Equal("a b", CefUtility.LeftCondensed("a \n\t b"));
 			Assert.Equal("", CefUtility.LeftCondensed(null));
-			Assert.Equal("abc", CefUtility.LeftCondensed("abcdef", 3));
+			Assert.Equal("abc...", CefUtility.LeftCondensed("abcdef", 3));
 			Assert.Equal(new string('x', 255) + "...", CefUtility.LeftCondensed(new string('x', 300)));
 		}
 

@@ -101,7 +101,7 @@ namespace Tests
 			public Load(CefTestClient c) { this.c = c; }
 			protected override void OnLoadStart(CefBrowser browser, CefFrame frame, CefTransitionType transitionType) => c.Events.Add("start " + frame.Url);
 			protected override void OnLoadEnd(CefBrowser browser, CefFrame frame, int httpStatusCode) => c.Events.Add("end " + frame.Url + " " + httpStatusCode);
-			protected override void OnLoadError(CefBrowser browser, CefFrame frame, CefErrorCode errorCode, string errorText, string failedUrl) => c.Events.Add("error " + (int)errorCode);
+			protected override void OnLoadError(CefBrowser browser, CefFrame frame, CefErrorCode errorCode, string errorText, string failedUrl) => c.Events.Add("error " + (int)errorCode + " " + failedUrl);
 		}
 
 		class Request : CefRequestHandler

@@ -44,6 +44,8 @@ namespace WebKit
 
 		public WebDataSource DataSource { get; private set; }
 
+		public WebDataSource ProvisionalDataSource { get; private set; }
+
 		public WebFrameView FrameView { get; }
 
 		public WebScriptObject WindowObject { get; private set; }
@@ -86,7 +88,7 @@ namespace WebKit
 			var loading = ++generation;
 			WebView.loads++;
 			WebView.RaiseStartedProvisionalLoad(this);
-			var dataSource = new WebDataSource(this, request);
+			var dataSource = ProvisionalDataSource = new WebDataSource(this, request);
 			var identifier = WebView.OnIdentifierForInitialRequest?.Invoke(WebView, request, dataSource) ?? new NSObject();
 			if (WebView.OnSendRequest != null)
 				request = WebView.OnSendRequest(WebView, identifier, request, null, dataSource);
@@ -128,6 +130,7 @@ namespace WebKit
 			document = Task.Run(() => context.OpenAsync(r => r.Content(content).Address(dataSource.Request.Url.AbsoluteString))).Result;
 			var engine = context.GetService<JsScriptingService>().GetOrCreateJint(document);
 			DataSource = dataSource;
+			ProvisionalDataSource = null;
 			if (ParentFrame == null)
 			{
 				if (committed != null)
@@ -162,6 +165,7 @@ namespace WebKit
 			WebView.RaiseFailedLoading(new WebResourceErrorEventArgs(identifier, error, dataSource));
 			WebView.loads--;
 			WebView.RaiseFailedLoad(this, error);
+			ProvisionalDataSource = null;
 		}
 
 		internal void Stop()

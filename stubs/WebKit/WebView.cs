@@ -21,7 +21,6 @@ namespace WebKit
 	{
 		readonly List<(NSUrlRequest request, string html)> history = new List<(NSUrlRequest, string)>();
 		int historyIndex = -1;
-		WebFrame selectedFrame;
 
 		public WebView()
 		{
@@ -30,7 +29,18 @@ namespace WebKit
 
 		public WebFrame MainFrame { get; }
 
-		public WebFrame SelectedFrame => selectedFrame ?? MainFrame;
+		public WebFrame SelectedFrame => FocusedFrame(MainFrame) ?? MainFrame;
+
+		/// <summary>
+		/// The frame whose document holds a focused element, children first.
+		/// </summary>
+		static WebFrame FocusedFrame(WebFrame frame)
+		{
+			foreach (var child in frame.ChildFrames)
+				if (FocusedFrame(child) is WebFrame focused)
+					return focused;
+			return frame.document?.ActiveElement != null ? frame : null;
+		}
 
 		public WebResourceIdentifierRequest OnIdentifierForInitialRequest { get; set; }
 		public WebResourceOnRequestSend OnSendRequest { get; set; }

@@ -94,7 +94,7 @@ namespace Xilium.CefGlue {
 		}
 
 		public CefBrowserHost GetHost() {
-			return new CefBrowserHost(this);
+			return host;
 		}
 
 		public bool CanGoBack { get { return webView.CanGoBack(); } }
@@ -252,6 +252,7 @@ namespace Xilium.CefGlue {
 		                        Foundation.NSMutableUrlRequest mutable = (Foundation.NSMutableUrlRequest)request.MutableCopy();
 		                        mutable.Url = uri;
 		                        request = mutable;
+		                        req = Xilium.CefGlue.CefRequest.FromNative(request, frame);
 		                    } else {
 		                        // Invalid redirect uri
 		                    }
@@ -476,18 +477,20 @@ namespace Xilium.CefGlue {
 			CefFrame frame;
 			var identifier = e.ForFrame.Handle.ToInt64();
 			if (frames.TryGetValue(identifier, out frame)) {
+				frame.Cleanup();
+				frames.Remove(identifier);
 			}
 		}
 
 		private void WebViewReceivedTitle(object sender, WebKit.WebFrameTitleEventArgs e) {
-			if (client.DisplayHandler != null) client.DisplayHandler.onTitleChange(this, e.Title);
+			if (client.DisplayHandler != null && e.ForFrame == webView.MainFrame) client.DisplayHandler.onTitleChange(this, e.Title);
 		}
 
 
 		DateTime UIGetContextMenuItemsLastInvoked = DateTime.MinValue;
 
 		internal AppKit.NSMenuItem[] WebViewUIGetContextMenuItems(WebKit.WebView sender, Foundation.NSDictionary forElement, AppKit.NSMenuItem[] defaultMenuItems) {
-			// A second context-menu request within 0.3 s of the previous one returns null. For
+			// A second context-menu request within 0.3 s of the last accepted one returns null. For
 			// example, calls at 0.0 s and 0.2 s give a menu and then null.
 			if (InvokedTooEarly(ref UIGetContextMenuItemsLastInvoked)) return null;
 
@@ -502,23 +505,25 @@ namespace Xilium.CefGlue {
 		}
 
 		/// <summary>
-		/// The timestamp is updated even when the call is rejected. Calls every 0.2 s therefore
-		/// keep being rejected, because each one measures from the last attempt.
+		/// Only an accepted call updates the timestamp, so a rejected call does not move the
+		/// window on.
 		/// </summary>
 		private bool InvokedTooEarly(ref DateTime lastInvoked, double minimumDelay = 0.3d) {
 			var now = DateTime.Now;
 			bool invokedTooEarly = now - lastInvoked < TimeSpan.FromSeconds(minimumDelay);
-			lastInvoked = now;
+			if (!invokedTooEarly) lastInvoked = now;
 			return invokedTooEarly;
 		}
 
 		/// <summary>
 		/// The handler is created lazily, one per browser, as a fresh instance of the application
-		/// handler's type. That type needs a public parameterless constructor.
+		/// handler's type. That type needs a public parameterless constructor. Without an
+		/// application handler there is none.
 		/// </summary>
 		internal CefRenderProcessHandler GetRenderProcessHandler() {
 			if (renderProcessHandler == null) {
-				var type = CefApp.Instance.RenderProcessHandler.GetType();
+				var type = CefApp.Instance.RenderProcessHandler?.GetType();
+				if (type == null) return null;
 				renderProcessHandler = (CefRenderProcessHandler) Activator.CreateInstance(type);
 			}
 			return renderProcessHandler;

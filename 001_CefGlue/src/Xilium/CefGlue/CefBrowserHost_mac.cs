@@ -168,10 +168,10 @@ namespace Xilium.CefGlue
                 });
             }
 
-            if (url != null)
+            if (!string.IsNullOrEmpty(url))
             {
                 // Queued after HandleAfterCreated, so the handler runs before the first load
-                // begins. An empty string still goes to LoadUrl. Only null skips loading.
+                // begins. A null or empty URL skips loading, so the browser starts blank.
                 NSApplication.SharedApplication.BeginInvokeOnMainThread(() =>
                 {
                     browser.GetMainFrame().LoadUrl(url);
@@ -186,7 +186,7 @@ namespace Xilium.CefGlue
 
         public static void CreateBrowser(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, Uri url, CefRequestContext requestContext)
         {
-            CreateBrowser(windowInfo, client, settings, url.ToString(), requestContext);
+            CreateBrowser(windowInfo, client, settings, url.AbsoluteUri, requestContext);
         }
 
         public static void CreateBrowser(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, Uri url)
@@ -216,7 +216,7 @@ namespace Xilium.CefGlue
 
         public static CefBrowser CreateBrowserSync(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, Uri url, CefRequestContext requestContext)
         {
-            return CreateBrowserSync(windowInfo, client, settings, url.ToString(), requestContext);
+            return CreateBrowserSync(windowInfo, client, settings, url.AbsoluteUri, requestContext);
         }
 
         public static CefBrowser CreateBrowserSync(CefWindowInfo windowInfo, CefClient client, CefBrowserSettings settings, Uri url)
@@ -311,13 +311,13 @@ namespace Xilium.CefGlue
             string textSizeAdjust = browser.webView?.StringByEvaluatingJavaScriptFromString(scriptStr);
             if (!string.IsNullOrEmpty(textSizeAdjust))
             {
-                if (double.TryParse(textSizeAdjust, out double zoom) && zoom > 0)
+                if (double.TryParse(textSizeAdjust, NumberStyles.Float, CultureInfo.InvariantCulture, out double zoom) && zoom > 0)
                     return Math.Log(zoom, 1.2);
             }
 
-            // Returned when the style is empty, unparsable or not positive, and when there is no
-            // web view.
-            return 1.0;
+            // Level 0 (zoom 1) is returned when the style is empty, unparsable or not positive,
+            // and when there is no web view.
+            return 0.0;
         }
 
         public void SetZoomLevel(double value)
@@ -368,10 +368,10 @@ namespace Xilium.CefGlue
                 sharedPrintInfo.Dictionary[PrintKeys.WebPreferences] = browser.webView.Preferences;
                 sharedPrintInfo.Dictionary.SetBool(PrintKeys.PrintHeadersAndFooters, options.GetBool(PrintKeys.PrintHeadersAndFooters, true));
 
-                // The product is in points, so a 10 margin gives 10 * 2.9388 ≈ 29.39 and a 15
-                // margin gives ≈ 44.08. DrawHeaderAndFooter applies the same factor to
+                // The product is in points, so a 10 margin gives 10 * 72 / 25.4 ≈ 28.35 and a 15
+                // margin gives ≈ 42.52. DrawHeaderAndFooter applies the same factor to
                 // outerMargin.
-                nfloat mmScaleFactor = (nfloat)2.938775510204082;
+                nfloat mmScaleFactor = (nfloat)(72 / 25.4);
                 sharedPrintInfo.LeftMargin = contentMargin.Left * mmScaleFactor;
                 sharedPrintInfo.TopMargin = contentMargin.Top * mmScaleFactor;
                 sharedPrintInfo.RightMargin = contentMargin.Right * mmScaleFactor;
@@ -468,7 +468,7 @@ namespace Xilium.CefGlue
                 string drawTitle = browser.webView.MainFrameTitle ?? "";
 
                 var boundingBox = printOperation.PrintInfo.ImageablePageBounds;
-                nfloat mmScaleFactor = (nfloat)2.938775510204082;
+                nfloat mmScaleFactor = (nfloat)(72 / 25.4);
                 var paperSize = printOperation.PrintInfo.PaperSize;
                 // Shrinks the imageable area by outerMargin on every side, converted to points.
                 // Title and date are drawn inside the intersection of the two rectangles.
@@ -592,7 +592,7 @@ namespace Xilium.CefGlue
                 button = new NSButton();
                 button.SetButtonType(NSButtonType.Switch);
                 button.Title = options.GetString("PrintBackgroundsLocalizedLabel", "Print Backgrounds");
-                button.State = options.GetBool(PrintKeys.PrintBackgrounds, true) ? NSCellStateValue.On : NSCellStateValue.Off;
+                button.State = options.GetBool(PrintKeys.PrintBackgrounds, false) ? NSCellStateValue.On : NSCellStateValue.Off;
                 button.Action = new Selector(printBackgroundsDidChangeSel);
                 button.Target = this;
 
@@ -735,7 +735,7 @@ namespace Xilium.CefGlue
                 po.ShowsPrintPanel = false;
                 po.ShowsProgressPanel = true;
 
-                po.RunOperation();
+                success = po.RunOperation();
 
                 keyWindow?.BecomeKeyWindow();
             }
@@ -744,8 +744,8 @@ namespace Xilium.CefGlue
                 success = false;
             }
 
-            // Reported on the main thread. success is false only when an exception was thrown, not
-            // when the operation itself returned false.
+            // Reported on the main thread. success is false when the operation returned false or
+            // an exception was thrown.
             if (callback != null) NSApplication.SharedApplication.BeginInvokeOnMainThread(() => callback.HandlePdfPrintFinished(path, success));
         }
 
@@ -828,6 +828,8 @@ namespace Xilium.CefGlue
             {
                 browser.webView.CheckSpelling(browser.webView);
                 var selectedRange = browser.webView.SelectedDomRange;
+                // Without a selection there is nothing to advance, so the loop ends.
+                if (selectedRange == null) return;
                 // The first pass only records its resulting selection as the stopping point and
                 // schedules another pass.
                 if (firstRange == null)

@@ -163,9 +163,9 @@ namespace Xilium.CefGlue
         /// </summary>
         public string FrameCharset
         {
-            // This always reads the main frame's data source rather than frame's. It falls back to
-            // "UTF-8" when there is no data source or no encoding name.
-            get { return webView.MainFrame.DataSource?.TextEncodingName ?? "UTF-8"; }
+            // This reads the clicked frame's data source. It falls back to "UTF-8" when there is no
+            // data source or no encoding name.
+            get { return frame.frame.DataSource?.TextEncodingName ?? "UTF-8"; }
         }
 
         /// <summary>

@@ -146,11 +146,11 @@ namespace Xilium.CefGlue
                 }
             };
 
-            // While loading, the setter waits for this frame's FinishedLoad. The handler stays
-            // subscribed, so it fires again on later loads of this frame. When not loading, the
+            // While loading, the setter waits for this frame's FinishedLoad. The handler is
+            // removed on that first call, so the visitor is called once. When not loading, the
             // setter is queued on the main thread.
             if (browser.IsLoading)
-                browser.webView.FinishedLoad += (sender, e) => { if (e.ForFrame == frame) setter(); };
+                SetterOnFinishedLoad(setter);
             else
                 AppKit.NSApplication.SharedApplication.BeginInvokeOnMainThread(() => { setter(); });
         }
@@ -175,9 +175,21 @@ namespace Xilium.CefGlue
             // This uses the same deferral as GetSource: wait for this frame's FinishedLoad while
             // loading, otherwise queue on the main thread.
             if (browser.IsLoading)
-                browser.webView.FinishedLoad += (sender, e) => { if (e.ForFrame == frame) setter(); };
+                SetterOnFinishedLoad(setter);
             else
                 AppKit.NSApplication.SharedApplication.BeginInvokeOnMainThread(() => { setter(); });
+        }
+
+        private void SetterOnFinishedLoad(Action setter)
+        {
+            EventHandler<WebFrameEventArgs> handler = null;
+            handler = (sender, e) =>
+            {
+                if (e.ForFrame != frame) return;
+                browser.webView.FinishedLoad -= handler;
+                setter();
+            };
+            browser.webView.FinishedLoad += handler;
         }
 
         public void LoadRequest(CefRequest request)
@@ -347,7 +359,8 @@ namespace Xilium.CefGlue
         {
             get
             {
-                // This stays null until the frame has a window object, then it is created once.
+                // This stays null until the frame has a window object, then it is created once per
+                // context.
                 if (v8Global == null && frame.WindowObject != null)
                     v8Global = CefV8Value.Create(this);
                 return v8Global;
@@ -401,6 +414,8 @@ namespace Xilium.CefGlue
                 // context. No notification is sent when there is no context.
                 v8Context = null;
             }
+            // The global belongs to the released window object.
+            v8Global = null;
         }
 
         internal void WebViewStartedProvisionalLoad(object sender, WebFrameEventArgs e)

@@ -19,8 +19,9 @@ namespace Xilium.CefGlue
 
         internal void HandleLoadError(CefBrowser browser, WebKit.WebView webView, WebKit.WebFrame webFrame, int errorCode)
         {
+            // A load that fails before it commits is still the frame's provisional data source.
             var frame = CefFrame.FromNative(webFrame, browser);
-            OnLoadError(browser, frame, (CefErrorCode)errorCode, null, frame.Url);
+            OnLoadError(browser, frame, (CefErrorCode)errorCode, null, webFrame.ProvisionalDataSource?.Request?.Url?.AbsoluteString ?? frame.Url);
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Xilium.CefGlue
 
             CefSchemeHandlerFactory factory;
 
-            if (CefRuntime.factories.TryGetValue(Request.Url.Scheme, out factory))
+            if (CefRuntime.factories.TryGetValue(Request.Url.Scheme.ToLowerInvariant(), out factory))
             {
                 CefRequest request = CefRequest.FromNative(Request, null);
                 handler = factory.create(null, null, Request.Url.Scheme, request);
@@ -171,11 +171,15 @@ namespace Xilium.CefGlue
         {
             handler.cancel();
             Stop();
+            // The client is told, as on a stopped read, so the load ends.
+            BeginInvokeOnMainThread(() => Client.FailedWithError(this, new NSError(new NSString("Request cancelled by the user"), 0, new NSDictionary())));
         }
 
         internal void ReadResponse(object o)
         {
             int bytes_read;
+            // Reset before the read, so a Continue given during or after it is kept.
+            dataReady.Reset();
             // Each pass asks for up to BufferSize bytes, which are appended to the shared stream.
             // A false result ends the load.
             if (!stopped && handler.readResponse(stream, BufferSize, out bytes_read, readCallback))
@@ -190,8 +194,9 @@ namespace Xilium.CefGlue
                     BeginInvokeOnMainThread(() => Client.DataLoaded(this, data));
                 }
 
-                // Waits on dataReady, which is set by ReadResponse_Continue or by Stop.
-                dataReady.WaitOne();
+                // When the handler gave no bytes, waits on dataReady, which is set by
+                // ReadResponse_Continue or by Stop.
+                else dataReady.WaitOne();
 
                 if (!stopped)
                 {

@@ -129,7 +129,7 @@ namespace Xilium.CefGlue
         public static string LeftCondensed(string s, int l = 255)
         {
             s = (s != null) ? trimmer.Replace(s.ToString(), " ") : "";
-            return s.Substring(0, Math.Min(s.Length, l)) + ((s.Length > 255) ? "..." : "");
+            return s.Substring(0, Math.Min(s.Length, l)) + ((s.Length > l) ? "..." : "");
         }
 
         /// <summary>
