@@ -25,10 +25,11 @@ namespace Tests
 		[Fact]
 		public void ReadsTheStateOfTheSelection()
 		{
-			var (form, editor) = Host("<p id='p'>text</p><ul><li id='li'>item</li></ul>");
+			var (form, editor) = Host("<p id='p'><span id='b'>text</span></p><ul><li id='li'>item</li></ul>");
 			try
 			{
-				Run(editor, "values = { fontName: \"'Times New Roman'\", fontsize: '5', ForeColor: 'rgb(255, 0, 0)' }; states = ['bold', 'underline', 'justifyCenter']; computed = { 'font-size': '13.5px', 'background-color': 'rgba(0, 0, 0, 0)' };");
+				// The caret is in bold text: the stand-in has no CSS, the page gives the style.
+				Run(editor, "var b = document.getElementById('b'); b.style = { fontWeight: 'bold' }; select(b); values = { fontName: \"'Times New Roman'\", fontsize: '5', ForeColor: 'rgb(255, 0, 0)' }; states = ['bold', 'underline', 'justifyCenter']; computed = { 'font-size': '13.5px', 'background-color': 'rgba(0, 0, 0, 0)' };");
 				var font = Callback<HtmlFontProperty>(c => editor.GetFontAttributes(f => c(f)));
 				Assert.Equal("Times New Roman", font.Name);
 				Assert.Equal(HtmlFontSize.Large, font.Size);
@@ -44,7 +45,7 @@ namespace Tests
 
 				var selection = Callback<HtmlSelectionProperty>(c => editor.GetSelectionAttributes(p => c(p)));
 				Assert.False(selection.TableSelected);
-				Assert.Equal(string.Empty, selection.CurrentWord);
+				Assert.Equal("text", selection.CurrentWord);
 
 				Run(editor, "select(document.getElementById('li'))");
 				Assert.Equal("disc", Callback<string>(c => editor.GetListAttributes(l => c(l))));
@@ -103,7 +104,7 @@ namespace Tests
 				Assert.Equal(ImageSize.Large, Read("img.width = 1000; img.height = 768;", 2000).Size);
 				Assert.Equal(ImageSize.Custom, Read("img.width = 100; img.height = 100;", 10).Size);
 				Assert.Equal(ImageSize.Custom, Read("", 10).RealImageSize);
-				Assert.Equal(ImageSize.Default, Read("img.removeAttribute('width'); img.removeAttribute('height');", 10).Size);
+				Assert.Equal(ImageSize.Default, Read("img.removeAttribute('width'); img.removeAttribute('height'); Object.defineProperty(img, 'width', { value: 320 }); Object.defineProperty(img, 'height', { value: 240 });", 10).Size);
 			}
 			finally
 			{
@@ -214,7 +215,7 @@ namespace Tests
 			try
 			{
 				editor.InsertImagesAsBase64Encoded = true;
-				Ui.Run(() => { editor.InsertImage(png); editor.InsertImage(svg); });
+				Ui.Run(() => { editor.InsertImage(png + ".missing"); editor.InsertImage(png); editor.InsertImage(svg); });
 				var calls = Calls(editor, 2).Split('|');
 				Assert.StartsWith("insertHTML:<img src=\"data:image/png;base64,iVBOR", calls[0]);
 				Assert.EndsWith("\" border=\"0\" width=\"320\" height=\"240\"/>", calls[0]);
@@ -291,8 +292,11 @@ namespace Tests
 				Assert.Equal("2 300 Pixel 1", shown);
 				WaitForScript(editor, "document.getElementById('t').rows.length == 3 && document.getElementById('t').width == '50%'");
 
+				// The resize frame stays out of the edited HTML.
+				Run(editor, "document.getElementById('t').getBoundingClientRect = function () { return { left: 0, top: 0, width: 50, height: 20 }; };");
 				Ui.Run(() => { editor.InsertTableRow(); editor.InsertTableColumn(); });
-				WaitForScript(editor, "document.getElementById('t').rows.length == 4 && document.getElementById('t').rows[0].cells.length == 3");
+				WaitForScript(editor, "document.getElementById('t').rows.length == 4 && document.getElementById('t').rows[0].cells.length == 3 && document.querySelector('.table_resize_bar') != null");
+				Assert.DoesNotContain("table_resize_bar", Callback<string>(c => editor.GetCleanedInnerHtml(h => c(h), MailClient.Common.UI.Controls.CefWebBrowserEx.HtmlCleanType.SpanNoAttributes)));
 				Ui.Run(() => editor.DeleteTableColumn());
 				WaitForScript(editor, "document.getElementById('t').rows[1].cells.length == 2");
 				Run(editor, "select(document.getElementById('t').rows[1].cells[0])");
@@ -320,6 +324,9 @@ namespace Tests
 				Click(7);
 				WaitForScript(editor, "finds.join() == 'cat:false'");
 				Click(9);
+				Assert.Equal("InsertText:dog", Calls(editor, 1));
+				Click(9);
+				Assert.Equal("Replace", MessageBoxCaption());
 				Assert.Equal("InsertText:dog", Calls(editor, 1));
 				Click(11);
 				Assert.Equal("Replace All", MessageBoxCaption());
@@ -402,7 +409,7 @@ namespace Tests
 		[Fact]
 		public void EventsAndSettingsTakeEffect()
 		{
-			var (form, editor) = Host("<p id='p'>text</p>");
+			var (form, editor) = Host("<p id='p'>text</p><p id='c'><span>bold</span>x</p><p id='d'>x</p><iframe srcdoc='<p>inner</p>'></iframe>", e => e.Type('k'));
 			try
 			{
 				int modified = 0, selectionChanged = 0;
@@ -420,10 +427,20 @@ namespace Tests
 				Run(editor, "execCommandText('underline', null);");
 				Ui.WaitFor(() => modified == 2, "modified after resume");
 
+				// Settings reach the loaded page at once; only a sentence's first letter is capitalised.
 				Ui.Run(() => { editor.AutoDetectURL = false; editor.CapitalizeFirstLetter = true; editor.ReadOnly = true; });
-				Ui.Run(() => editor.Load(editor.StartUrl));
-				WaitForScript(editor, "typeof isLoaded != 'undefined' && allowLinksDetect === false && capitalizeFirstLetter === true");
+				WaitForScript(editor, "allowLinksDetect === false && capitalizeFirstLetter === true");
 				Assert.False(editor.Browser.GetHost().GetWebView().Editable);
+				Run(editor, "function typed(node) { var r = document.createRange(); r.setStart(node, node.data.length); ranges = [r]; onInput({ inputType: 'insertText', data: 'x' }); } " +
+					"typed(document.getElementById('c').lastChild); typed(document.getElementById('d').firstChild);");
+				Assert.Equal("boldx X", Eval(editor, "document.getElementById('c').textContent + ' ' + document.getElementById('d').textContent").GetString(0));
+
+				// Loaded again: the settings stay, the keys typed before the first load are not typed again.
+				Run(editor, "var oldPage = true;");
+				Ui.Run(() => editor.Load(editor.StartUrl));
+				WaitForScript(editor, "typeof oldPage == 'undefined' && typeof isLoaded != 'undefined' && allowModify && allowLinksDetect === false && capitalizeFirstLetter === true");
+				Assert.False(editor.Browser.GetHost().GetWebView().Editable);
+				Assert.Equal("", Eval(editor, "calls.join('|')").GetString(0));
 			}
 			finally
 			{
@@ -443,7 +460,7 @@ namespace Tests
 		public void NewLinesAreUnified()
 		{
 			var unify = typeof(HtmlEditorBrowser).GetMethod("unifyNewLines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-			Assert.Equal("a\r\nb\r\n\r\nc", unify.Invoke(null, new object[] { "a\rb\r\nc" }));
+			Assert.Equal("a\r\nb\r\nc", unify.Invoke(null, new object[] { "a\rb\r\nc" }));
 			Assert.Null(unify.Invoke(null, new object[] { null }));
 		}
 	}

@@ -24,12 +24,13 @@ namespace Tests
 			document.queryCommandState = function (c) { return states.indexOf(c) >= 0; };
 			document.queryCommandValue = function (c) { return values[c] || ''; };
 			document.getSelection = function () { var r = ranges[0]; return { rangeCount: ranges.length, anchorNode: r ? r.startContainer : document.body,
-				focusNode: r ? r.startContainer : document.body, isCollapsed: !r || r.collapsed, getRangeAt: function (i) { return ranges[i]; },
+				anchorOffset: r ? r.startOffset : 0, collapse: function (n, o) { var c = document.createRange(); c.setStart(n, o); ranges = [c]; }, focusNode: r ? r.startContainer : document.body, isCollapsed: !r || r.collapsed, getRangeAt: function (i) { return ranges[i]; },
 				toString: function () { return r ? r.toString() : ''; }, containsNode: function (n) { return !!r && r.intersectsNode(n); },
 				removeAllRanges: function () { ranges = []; }, addRange: function (x) { ranges.push(x); }, modify: function () { } }; };
 			window.getComputedStyle = function () { return { getPropertyValue: function (p) { return computed[p] || ''; } }; };
 			window.find = function (t, c) { finds.push(t + ':' + c); return finds.length < 3; };
 			document.caretRangeFromPoint = function () { return null; };
+			var create = document.createElement; document.createElement = function (t) { var e = create.call(document, t); e.style = {}; return e; };
 			</script>";
 
 		internal class TestEditor : HtmlEditorBrowser
@@ -187,15 +188,17 @@ namespace Tests
 				Ui.Run(() => editor.ChangeFontSize(1));
 				Assert.EndsWith("|FontSize:7", Calls(editor, 13));
 
-				// The font dialog sends what changed.
+				// The font dialog starts from the toggles made at the caret and sends what changed.
+				bool shownBold = false;
 				Ui.Run(() => editor.BeginInvoke(new MethodInvoker(editor.ShowFontDialog)));
-				Answer<FormFontAttribute>(f => { f.HtmlFont.Bold = true; f.HtmlFont.Name = "Courier"; }, DialogResult.OK);
+				Answer<FormFontAttribute>(f => { shownBold = f.HtmlFont.Bold; f.HtmlFont.Bold = false; f.HtmlFont.Name = "Courier"; }, DialogResult.OK);
+				Assert.True(shownBold);
 				Assert.EndsWith("|bold|FontName:Courier|FontSize:7", Calls(editor, 16));
 
 				// Paint format: the format read now is applied at the next mouse up, then ends.
 				int cancelled = 0;
 				editor.PaintFormatCancelled += (s, e) => cancelled++;
-				Run(editor, "states = ['italic']; values = { fontName: 'Arial', fontsize: '3', ForeColor: 'rgb(0, 0, 255)' }; computed = { 'font-size': '16px' };");
+				Run(editor, "onSelectionChange(); states = ['italic']; values = { fontName: 'Arial', fontsize: '3', ForeColor: 'rgb(0, 0, 255)' }; computed = { 'font-size': '16px' };");
 				Ui.Run(() => editor.PaintFormat());
 				Ui.Settle();
 				Run(editor, "states = []; calls = [];");

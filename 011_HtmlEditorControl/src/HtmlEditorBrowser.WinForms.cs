@@ -56,7 +56,13 @@ namespace HtmlEditorControl
 		public bool CapitalizeFirstLetter
 		{
 			get { return this.capitalizeFirstLetter; }
-			set { this.capitalizeFirstLetter = value; }
+			set
+			{
+				this.capitalizeFirstLetter = value;
+
+				if (this.Browser != null)
+					this.refreshKeyPressEvents();
+			}
 		}
 
 		[DefaultValue(true)]
@@ -79,7 +85,13 @@ namespace HtmlEditorControl
 		public bool ReadOnly
 		{
 			get { return this.readOnly; }
-			set { this.readOnly = value; }
+			set
+			{
+				this.readOnly = value;
+
+				if (this.Browser != null)
+					refreshContentEditable();
+			}
 		}
 
 		[DefaultValue(true)]
@@ -149,16 +161,15 @@ namespace HtmlEditorControl
 		}
 
 		/// <summary>
-		/// Every lone CR and LF becomes CRLF. "a\rb\r\nc" first becomes "a\nb\n\nc", then
-		/// "a\r\nb\r\n\r\nc". A CRLF pair therefore gives two line breaks, because CR is replaced
-		/// before the CRLF pair is checked. Null and empty strings come back unchanged.
+		/// Every CR, LF or CRLF becomes one CRLF. "a\rb\r\nc" first becomes "a\rb\nc", then
+		/// "a\nb\nc" and "a\r\nb\r\nc". Null and empty strings come back unchanged.
 		/// </summary>
 		private static string unifyNewLines(string str)
 		{
 			if (string.IsNullOrEmpty(str))
 				return str;
 
-			return str.Replace('\r', '\n').Replace("\r\n", "\n").Replace("\n", "\r\n");
+			return str.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", "\r\n");
 		}
 
 		public static string HtmlEscapePlain(string str)
@@ -491,13 +502,17 @@ namespace HtmlEditorControl
 						ImageSize realSize = ImageSize.Custom;
 						// A preset matches when one displayed side equals the preset exactly and
 						// the other side fits within it, which is how aspect-scaled inserts are
-						// recognised. The first match in dictionary order is taken.
-						foreach (KeyValuePair<ImageSize, Size> pair in imageSizes)
+						// recognised. The first match in dictionary order is taken. An image without
+						// size attributes stays Default.
+						if (size != ImageSize.Default)
 						{
-							if ((sizeWidth == pair.Value.Width && sizeHeight <= pair.Value.Height) || (sizeHeight == pair.Value.Height && sizeWidth <= pair.Value.Width))
+							foreach (KeyValuePair<ImageSize, Size> pair in imageSizes)
 							{
-								size = pair.Key;
-								break;
+								if ((sizeWidth == pair.Value.Width && sizeHeight <= pair.Value.Height) || (sizeHeight == pair.Value.Height && sizeWidth <= pair.Value.Width))
+								{
+									size = pair.Key;
+									break;
+								}
 							}
 						}
 
@@ -714,15 +729,17 @@ namespace HtmlEditorControl
 		}
 
 		/// <summary>
-		/// A load of any frame suspends modify events. The resume is in OnDocumentChange's
-		/// first-load path, so each load start must reach it.
+		/// A load of the main frame suspends modify events. The resume is in OnDocumentChange's
+		/// first-load path, which only the main frame's load reaches.
 		/// </summary>
 		private void WebBrowser_LoadStarted(object sender, LoadStartEventArgs e)
 		{
 			if (e.Frame.IsMain)
+			{
 				this.loaded = false;
 
-			this.SuspendModifyEvents(e.Frame);
+				this.SuspendModifyEvents(e.Frame);
+			}
 		}
 
 		protected override void OnDocumentChange(DocumentChangeEventArgs e)
@@ -785,8 +802,7 @@ namespace HtmlEditorControl
 				this.refreshKeyPressEvents();
 
 				// loaded is false on this path, so the caret moves to the start of the document
-				// and keys typed before load are inserted once. The builder is kept and is not
-				// cleared here.
+				// and keys typed before load are inserted once, then cleared.
 				if (!this.loaded)
 				{
 					// if html editor already contains text, move the caret to the top left corner
@@ -796,7 +812,10 @@ namespace HtmlEditorControl
 
 					// write text from before load
 					if (this.beforeLoadTextBuilder != null)
+					{
 						WebBrowser.SetSelectedText(this.beforeLoadTextBuilder.ToString());
+						this.beforeLoadTextBuilder = null;
+					}
 				}
 
 				// Pairs with SuspendModifyEvents in WebBrowser_LoadStarted. Only when the counter
@@ -1416,7 +1435,7 @@ namespace HtmlEditorControl
 					"\tsuccess = true;" +
 				"else" +
 					"\tsuccess = window.find(findText, " + matchCase.ToString().ToLower() + "); " +
-				"document.execCommand('InsertText', false, '" + JsUtils.JavaScriptStringEncodeNoXmlEmbed(replaceText, false) + "'); " +
+				"if (success) document.execCommand('InsertText', false, '" + JsUtils.JavaScriptStringEncodeNoXmlEmbed(replaceText, false) + "'); " +
 				"success;";
 
 			EvaluateJavaScript(script,
@@ -1877,7 +1896,11 @@ namespace HtmlEditorControl
 		{
 			StringBuilder sb = StringBuilderCache.Acquire();
 			CreateInsertImageHtml(sb, location);
-			SetSelectedHtml(StringBuilderCache.GetStringAndRelease(sb));
+			string html = StringBuilderCache.GetStringAndRelease(sb);
+
+			// A missing file or one that is not an image gives no HTML, and nothing is inserted.
+			if (html.Length > 0)
+				SetSelectedHtml(html);
 		}
 
 		public void InsertLink(

@@ -6,6 +6,7 @@
 var selection = document.getSelection ? document.getSelection() : null;
 var selectedElm = null;
 var resetResizeRectOnSelectionChange = false;
+var pendingCommands = {};
 
 function callControl(name, element) {
 	if (typeof window[name] == 'function')
@@ -28,6 +29,7 @@ function assignEvents() {
 
 function onSelectionChange() {
 	selection = document.getSelection();
+	pendingCommands = {};
 	var previous = selectedElm;
 	selectedElm = null;
 	if (selection && selection.rangeCount > 0) {
@@ -83,7 +85,9 @@ function capitalizeSentenceStart() {
 	var before = textBeforeCaret();
 	if (!before || !/(^|[.!?]\s+)[a-z]$/.test(before.text))
 		return;
-	if (!/^\s*[a-z]$/.test(before.text) && before.text.length == 1 && before.node.previousSibling)
+	// A letter at the start of its text node follows the node before it, which must end a sentence.
+	var previous = before.node.previousSibling;
+	if (before.text.length == 1 && previous && !/(^|[.!?]\s*)$/.test(previous.textContent))
 		return;
 	var data = before.node.data;
 	before.node.data = data.substring(0, before.offset - 1) + data.charAt(before.offset - 1).toUpperCase() + data.substring(before.offset);
@@ -132,29 +136,18 @@ function markDesignTables() {
 			tables[i].classList.add(tableDesignStyleName);
 }
 
+// A command run at a caret is a pending toggle until the selection changes.
 function execCommandText(command, value) {
+	var sel = document.getSelection();
+	if (sel && sel.isCollapsed)
+		pendingCommands[command] = (pendingCommands[command] || 0) + 1;
 	document.execCommand(command, false, value);
 	textModifiedIfAllowed();
 }
 
-// The elements from the selection up to the body that apply the style.
+// How many times execCommandText ran the command at the present caret.
 function countCommands(command) {
-	var tags = { bold: ['B', 'STRONG'], italic: ['I', 'EM'], underline: ['U'], strikethrough: ['S', 'STRIKE', 'DEL'] }[command];
-	var sel = document.getSelection();
-	var node = sel ? sel.focusNode : null;
-	var count = 0;
-	for (; node && node != document.body; node = node.parentNode) {
-		if (node.nodeType != 1)
-			continue;
-		var style = node.style || {};
-		if (tags.indexOf(node.tagName) >= 0
-			|| (command == 'bold' && (style.fontWeight == 'bold' || style.fontWeight >= 600))
-			|| (command == 'italic' && style.fontStyle == 'italic')
-			|| (command == 'underline' && /underline/.test(style.textDecoration))
-			|| (command == 'strikethrough' && /line-through/.test(style.textDecoration)))
-			count++;
-	}
-	return count;
+	return pendingCommands[command] || 0;
 }
 
 function trim(text, characters) {
@@ -210,12 +203,13 @@ function ColorArraysEqual(a, b) {
 	return true;
 }
 
-// The HTML size marks the text; the marks then get the exact size in fontUnits.
+// The HTML size marks the text; the marks this command made then get the exact size in fontUnits.
 function setFontSize(htmlSize, size, unit) {
 	if (unit != fontUnits)
 		size = unit == 'pt' ? size * 96 / 72 : size * 72 / 96;
+	var earlier = Array.prototype.slice.call(document.querySelectorAll('font[size]'));
 	document.execCommand('fontSize', false, htmlSize);
-	var fonts = document.querySelectorAll('font[size]');
+	var fonts = Array.prototype.filter.call(document.querySelectorAll('font[size]'), function (font) { return earlier.indexOf(font) < 0; });
 	for (var i = 0; i < fonts.length; i++) {
 		var span = document.createElement('span');
 		span.style.fontSize = Math.round(size * 10) / 10 + fontUnits;

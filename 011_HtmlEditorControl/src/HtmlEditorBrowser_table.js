@@ -81,5 +81,6 @@ function updateResizeRect(element) {
 	bar.style.top = (rect.top + window.pageYOffset) + 'px';
 	bar.style.width = rect.width + 'px';
 	bar.style.height = rect.height + 'px';
-	document.body.appendChild(bar);
+	// Outside the body, so the edited HTML does not carry it.
+	document.documentElement.appendChild(bar);
 }
