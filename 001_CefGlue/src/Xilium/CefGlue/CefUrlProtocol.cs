@@ -172,7 +172,15 @@ namespace Xilium.CefGlue
             handler.cancel();
             Stop();
             // The client is told, as on a stopped read, so the load ends.
-            BeginInvokeOnMainThread(() => Client.FailedWithError(this, new NSError(new NSString("Request cancelled by the user"), 0, new NSDictionary())));
+            BeginInvokeOnMainThread(FailCancelled);
+        }
+
+        /// <summary>
+        /// A cancelled or stopped load is reported to the client as an error.
+        /// </summary>
+        void FailCancelled()
+        {
+            Client.FailedWithError(this, new NSError(new NSString("Request cancelled by the user"), 0, new NSDictionary()));
         }
 
         internal void ReadResponse(object o)
@@ -211,7 +219,7 @@ namespace Xilium.CefGlue
             BeginInvokeOnMainThread(() =>
             {
                 // A stopped load is reported as an error. Otherwise it finishes normally.
-                if (stopped) Client.FailedWithError(this, new NSError(new NSString("Request cancelled by the user"), 0, new NSDictionary()));
+                if (stopped) FailCancelled();
                 else Client.FinishedLoading(this);
             });
         }
