@@ -2108,7 +2108,7 @@ namespace HtmlEditorControl
 
 		public void ShowImageProperties()
 		{
-			GetImageAttributes((imageProp) =>
+			GetImageAttributes((imageProp) => BeginInvoke(new MethodInvoker(() =>
 			{
 				FormImageProperties form = new FormImageProperties { ImageWidth = imageProp.RealSize.Width, ImageHeight = imageProp.RealSize.Height };
 				try
@@ -2122,7 +2122,7 @@ namespace HtmlEditorControl
 				{
 					if (form != null) ((IDisposable)form).Dispose();
 				}
-			});
+			})));
 		}
 
 		public void SetImageSrc(string src)
