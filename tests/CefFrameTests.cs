@@ -33,6 +33,8 @@ namespace Tests
 		[Fact]
 		public void ScriptRunsAndAV8FunctionHandlerIsCallableFromThePage()
 		{
+			var blank = Open(null);
+			Assert.Null(Ui.Run(() => blank.Browser.GetMainFrame().V8Context));
 			var calls = new List<string>();
 			CefTestApp.ContextCreated = (frame, context) =>
 				context.GetGlobal().SetValue("join", CefV8Value.CreateFunction("join", new JoinHandler(calls)), CefV8PropertyAttribute.None);
@@ -196,6 +198,8 @@ namespace Tests
 			try
 			{
 				Ui.Run(() => ((AppKit.NSView)ObjCRuntime.Runtime.GetNSObject(form.Handle)).AddSubview(webView));
+				webView.Frame = new CoreGraphics.CGRect(new CoreGraphics.CGPoint(30, 40), new CoreGraphics.CGSize(200, 100));
+				var mouse = Ui.Run(() => form.PointToClient(Control.MousePosition));
 				Ui.Run(() =>
 				{
 					var range = webView.MainFrameDocument.CreateRange();
@@ -207,6 +211,7 @@ namespace Tests
 				Assert.Equal(26500, ((Foundation.NSNumber)items.Single().RepresentedObject).Int32Value);
 				var state = client.MenuParams;
 				Assert.Equal(CefContextMenuTypeFlags.Page | CefContextMenuTypeFlags.Selection, state.ContextMenuType);
+				Assert.Equal((mouse.X - 30, mouse.Y - 40), (state.X, state.Y));
 				Assert.Equal("plain link", state.SelectionText);
 				Assert.Equal("http://test/page.html", state.PageUrl);
 				Assert.Equal("http://test/page.html", state.FrameUrl);

@@ -87,7 +87,7 @@ namespace Tests
 			Ui.Run(() => ((AppKit.NSView)ObjCRuntime.Runtime.GetNSObject(form.Handle)).AddSubview(webView));
 			Ui.Run(() => client.Browser.GetMainFrame().LoadUrl("http://test/late"));
 			Ui.Run(() => host.CloseBrowser());
-			Assert.Equal(new[] { "before close", "do close" }, client.Events.Skip(client.Events.Count - 2));
+			Assert.Equal(new[] { "do close", "before close" }, client.Events.Skip(client.Events.Count - 2));
 			Assert.Null(webView.Superview);
 			Assert.False(webView.IsLoading);
 			Assert.Null(webView.PolicyDelegate);

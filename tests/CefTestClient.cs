@@ -110,7 +110,7 @@ namespace Tests
 			public Request(CefTestClient c) { this.c = c; }
 			protected override bool OnBeforeBrowse(CefBrowser browser, CefFrame frame, CefRequest request, bool userGesture, bool isRedirect)
 			{
-				c.Events.Add("browse " + request.Url + " " + userGesture);
+				c.Events.Add("browse " + request.Url + " " + userGesture + (isRedirect ? " redirect" : ""));
 				return c.BeforeBrowse(request);
 			}
 			protected override CefReturnValue OnBeforeResourceLoad(CefBrowser browser, CefFrame frame, CefRequest request, CefRequestCallback callback) => c.BeforeResourceLoad(request);

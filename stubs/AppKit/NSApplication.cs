@@ -130,16 +130,20 @@ namespace AppKit
 		}
 
 		/// <summary>
-		/// The view of a Windows Forms control: it has the control's handle.
+		/// The view of a Windows Forms control: it has the control's handle, and its frame is its place in its form.
 		/// </summary>
 		internal NSView(IntPtr handle) : base(handle)
 		{
 			var control = Control.FromHandle(handle);
-			Frame = new CGRect(new CGPoint(control.Left, control.Top), new CGSize(control.Width, control.Height));
-			window = new NSWindow(control.FindForm() ?? control);
+			var form = control.FindForm() ?? control;
+			var location = form.PointToClient(control.PointToScreen(System.Drawing.Point.Empty));
+			Frame = new CGRect(new CGPoint(location.X, location.Y), new CGSize(control.Width, control.Height));
+			window = new NSWindow(form);
 		}
 
 		public CGRect Frame { get; set; }
+
+		public CGRect Bounds => new CGRect(CGPoint.Empty, Frame.Size);
 
 		public NSView Superview { get; private set; }
 

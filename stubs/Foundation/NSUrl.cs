@@ -25,6 +25,10 @@ namespace Foundation
 		public string Scheme => AbsoluteString.Contains(":") ? AbsoluteString.Substring(0, AbsoluteString.IndexOf(':')) : null;
 
 		public override string ToString() => AbsoluteString;
+
+		public override bool Equals(object obj) => obj is NSUrl other && other.AbsoluteString == AbsoluteString;
+
+		public override int GetHashCode() => AbsoluteString.GetHashCode();
 	}
 
 	public class NSUrlRequest : NSObject

@@ -66,7 +66,7 @@ namespace WebKit
 				var info = new NSDictionary();
 				info["WebActionNavigationTypeKey"] = new NSNumber((long)type);
 				info["WebActionModifierFlagsKey"] = new NSNumber((long)modifiers);
-				info["WebActionOriginalURLKey"] = request.Url;
+				info["WebActionOriginalURLKey"] = new NSUrl(request.Url.AbsoluteString);
 				var token = new WebPolicyDecisionListener(() => Load(request, html, type, committed));
 				if (WebView.PolicyDelegate == null)
 					WebPolicyDelegate.DecideUse(token);

@@ -111,7 +111,7 @@ namespace Xilium.CefGlue {
 		/// <summary>
 		/// The native handle is narrowed to 32 bits. Frame identifiers keep the full 64 bits.
 		/// </summary>
-		public int Identifier { get { return webView.Handle.ToInt32(); } }
+		public int Identifier { get { return unchecked((int)webView.Handle.ToInt64()); } }
 		public bool IsSame(CefBrowser that) {
 			if (that == null) return false;
 			return (that.webView == this.webView);
@@ -358,7 +358,7 @@ namespace Xilium.CefGlue {
 			var originalUrl = e.ActionInformation["WebActionOriginalURLKey"] as Foundation.NSUrl;
 			// The navigation counts as a redirect whenever WebKit's original URL differs from the
 			// request URL. A missing original URL with a non-null request URL also counts.
-			var isRedirect = (originalUrl != e.Request?.Url);
+			var isRedirect = !Equals(originalUrl, e.Request?.Url);
 
 			// Only the device-independent modifier bits (upper 16) are kept. For example, raw
 			// flags 0x00020102 become 0x00020000, which is Shift alone.

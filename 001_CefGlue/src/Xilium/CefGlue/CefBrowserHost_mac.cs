@@ -46,7 +46,7 @@ namespace Xilium.CefGlue
             scrollingDeltaY = dy;
             // The event is placed at the centre of the view, converted to window coordinates
             // because locationInWindow is window-relative.
-            locationInWindow = v.ConvertPointToView(new CGPoint(v.Frame.GetMidX(), v.Frame.GetMidY()), null);
+            locationInWindow = v.ConvertPointToView(new CGPoint(v.Bounds.GetMidX(), v.Bounds.GetMidY()), null);
         }
 
         [Export("timestamp")]
@@ -249,8 +249,8 @@ namespace Xilium.CefGlue
             var lifeSpanHandler = browser.client.LifeSpanHandler;
             if (lifeSpanHandler != null)
             {
-                lifeSpanHandler.HandleBeforeClose(browser);
                 lifeSpanHandler.HandleDoClose(browser);
+                lifeSpanHandler.HandleBeforeClose(browser);
             }
 
             // Swapping in an empty client means any events the view raises while it is being torn

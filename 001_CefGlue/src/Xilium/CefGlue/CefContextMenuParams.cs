@@ -21,10 +21,9 @@ namespace Xilium.CefGlue
             this.webView = webView;
             this.frame = frame;
             this.forElement = forElement;
-            // The mouse location is converted from window coordinates into the web view, then into
-            // its superview. X and Y are therefore relative to the superview's origin.
-            var p0 = webView.ConvertPointFromView(webView.Window.MouseLocationOutsideOfEventStream, null);
-            this.location = webView.Superview.ConvertPointFromView(p0, this.webView);
+            // The mouse location is converted from window coordinates into the web view, so X and Y
+            // are relative to the view's origin.
+            this.location = webView.ConvertPointFromView(webView.Window.MouseLocationOutsideOfEventStream, null);
             this.modifiers = NSEvent.CurrentModifierFlags;
             // ContextMenuType, IsEditable and EditState all dereference node, so this entry must
             // hold a DomNode.
@@ -233,7 +232,7 @@ namespace Xilium.CefGlue
         /// </summary>
         public bool IsSpellCheckEnabled
         {
-            get { return webView.ContinuousSpellCheckingEnabled; }
+            get { return IsEditable && webView.ContinuousSpellCheckingEnabled; }
         }
 
         /// <summary>

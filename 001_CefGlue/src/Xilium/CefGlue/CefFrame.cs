@@ -346,9 +346,9 @@ namespace Xilium.CefGlue
         {
             get
             {
-                // The context is created lazily from the current window object. CreateV8Context
-                // never replaces an existing context.
-                if (v8Context == null)
+                // The context is created lazily from the current window object, and stays null
+                // until the frame has one. CreateV8Context never replaces an existing context.
+                if (v8Context == null && frame.WindowObject != null)
                     CreateV8Context(frame.WindowObject);
                 return v8Context;
             }

@@ -120,16 +120,19 @@ namespace Xilium.CefGlue
         }
 
         /// <summary>
-        /// Runs only once. Setting dataReady wakes a ReadResponse that is waiting, so it sees
-        /// stopped and exits.
+        /// Runs only once, and never during a read. Setting dataReady wakes a ReadResponse that is
+        /// waiting, so it sees stopped and exits.
         /// </summary>
         protected virtual void Stop()
         {
-            if (!stopped)
+            lock (dataReady)
             {
-                stopped = true;
-                if (handler != null) handler.release();
-                dataReady.Set();
+                if (!stopped)
+                {
+                    stopped = true;
+                    if (handler != null) handler.release();
+                    dataReady.Set();
+                }
             }
         }
 
@@ -185,12 +188,15 @@ namespace Xilium.CefGlue
 
         internal void ReadResponse(object o)
         {
-            int bytes_read;
+            int bytes_read = 0;
+            bool read;
             // Reset before the read, so a Continue given during or after it is kept.
             dataReady.Reset();
             // Each pass asks for up to BufferSize bytes, which are appended to the shared stream.
-            // A false result ends the load.
-            if (!stopped && handler.readResponse(stream, BufferSize, out bytes_read, readCallback))
+            // A false result ends the load. Stop waits for the read, so the handler is not
+            // released under it.
+            lock (dataReady) read = !stopped && handler.readResponse(stream, BufferSize, out bytes_read, readCallback);
+            if (read)
             {
                 if (bytes_read > 0)
                 {
